@@ -23,7 +23,7 @@ namespace Pi_Test
             {
                 FileName = "/bin/bash",
                 // grep all related shit and use tr to clean it up
-                Arguments = "sysbench --num-threads=4 --validate=on --test=memory --memory-block-size=1K --memory-total-size=3G --memory-access-mode=seq run | grep 'Operations\\|transferred\\|total time:\\|min:\\|avg:\\|max:' | tr -s [:space:]",
+                Arguments = "-c \"sysbench --num-threads=4 --validate=on --test=memory --memory-block-size=1K --memory-total-size=3G --memory-access-mode=seq run | grep 'operations\\|transferred\\|total time:\\|min:\\|avg:\\|max:' | tr -s [:space:]\"",
                 // Set UseShellExecute to false for redirection
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -39,9 +39,9 @@ namespace Pi_Test
             GPU_Process.WaitForExit();
             
             string[] Operations_array = GPU_output.Split("(");
-            string GPU_Operations_string = Operations_array[0].ToString().Substring(0, 7);
-            string GPU_Transferred_string = Operations_array[1].ToString().Substring(0, 4);
-            string GPU_Time_string = GPU_output.Split("total time: ")[0].Substring(0, 3);
+            string GPU_Operations_string = Operations_array[1].ToString().Substring(0, 7);
+            string GPU_Transferred_string = Operations_array[2].ToString().Substring(0, 4);
+            string GPU_Time_string = GPU_output.Split("total time: ")[1].Substring(0, 3);
 
             if (int.Parse(GPU_Operations_string) < 1800000)
             {
@@ -73,7 +73,7 @@ namespace Pi_Test
              ProcessStartInfo CPU_psi = new ProcessStartInfo
             {
                 FileName = "/bin/bash",
-                Arguments = "sysbench --num-threads=4 --validate=on --test=cpu --cpu-max-prime=5000 run | grep 'total time:\\|min:\\|avg:\\|max:' | tr -s [:space:]",
+                Arguments = "-c \"sysbench --num-threads=4 --validate=on --test=cpu --cpu-max-prime=5000 run | grep 'total time:\\|min:\\|avg:\\|max:' | tr -s [:space:]\"",
                 // Set UseShellExecute to false for redirection
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -89,10 +89,10 @@ namespace Pi_Test
             CPU_Process.WaitForExit();
             string[] timeArray = CPU_output.Split("total time: ");
             string[] maxArray = CPU_output.Split("max: ");
-            string CPU_Time = timeArray[0].ToString().Substring(0, 6);
-            string CPU_MaxTime = maxArray[0].ToString().Substring(0, 5);
+            string CPU_Time = timeArray[1].ToString().Substring(0, 6);
+            string CPU_MaxTime = maxArray[1].ToString().Substring(0, 5);
 
-            if (short.Parse(CPU_Time) > 15)
+            if (Double.Parse(CPU_Time) > 15)
             {
                 Console.WriteLine("CPU failed at: " + CPU_Time + "s.");
             }
@@ -101,7 +101,7 @@ namespace Pi_Test
                 Console.WriteLine("CPU passed at: " + CPU_Time + "s.");
             }
 
-            if (short.Parse(CPU_MaxTime) > 15)
+            if (Double.Parse(CPU_MaxTime) > 15)
             {
                 Console.WriteLine("CPU max time failed at: " + CPU_MaxTime + "ms.");      
             }
@@ -117,7 +117,7 @@ namespace Pi_Test
             ProcessStartInfo psi = new ProcessStartInfo
             {
                 FileName = "/bin/bash",
-                Arguments = "sudo ./speedtest-cli",
+                Arguments = "-c \"sudo ./speedtest-cli\"",
                 // Set UseShellExecute to false for redirection
                 UseShellExecute = false,
                 RedirectStandardOutput = true
@@ -132,9 +132,9 @@ namespace Pi_Test
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             
-            string splitString = output.Split("Download: ")[0].ToString().Substring(0, 5);
+            string splitString = output.Split("Download: ")[1].ToString().Substring(0, 5);
             
-            if (short.Parse(splitString) < 50)
+            if (Double.Parse(splitString) < 50)
             {
                 Console.WriteLine("Download failed at: " + splitString + " mbps.");
             }
@@ -143,9 +143,9 @@ namespace Pi_Test
                 Console.WriteLine("Download succeeded at: " + splitString + " mbps.");
             }
             
-            string uploadSplitString = output.Split("Upload: ")[0].ToString().Substring(0, 5);
+            string uploadSplitString = output.Split("Upload: ")[1].ToString().Substring(0, 5);
             
-            if (short.Parse(uploadSplitString) < 50)
+            if (Double.Parse(uploadSplitString) < 50)
             {
                 Console.WriteLine("Upload failed at: " + uploadSplitString + " mbps.");
             }
