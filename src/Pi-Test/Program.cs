@@ -39,8 +39,8 @@ namespace Pi_Test
             GPU_Process.WaitForExit();
             
             string[] Operations_array = GPU_output.Split("(");
-            string GPU_Operations_string = Operations_array[1].ToString().Substring(0, 7);
-            string GPU_Transferred_string = Operations_array[2].ToString().Substring(0, 4);
+            string GPU_Operations_string = Operations_array[1].ToString().Split(".")[0];
+            string GPU_Transferred_string = Operations_array[2].ToString().Split(".")[0];
             string GPU_Time_string = GPU_output.Split("total time: ")[1].Substring(0, 3);
 
             if (int.Parse(GPU_Operations_string) < 1800000)
@@ -59,7 +59,7 @@ namespace Pi_Test
             {
                 Console.WriteLine("GPU transfer succeeded at: " + GPU_Transferred_string + " MBps.");
             }
-            if (Double.Parse(GPU_Time_string) < 1.5)
+            if (Double.Parse(GPU_Time_string) > 1.5)
             {
                 Console.WriteLine("GPU time failed at: " + GPU_Time_string + "s.");
             }

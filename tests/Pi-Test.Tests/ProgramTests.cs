@@ -89,12 +89,12 @@ namespace Pi_Test.Tests
         public void GPUTestFailsBelowItsBars()
         {
             string output = Run("GPUTest", null, "sysbench",
-                "Total operations: 3145728 (1234567.89 per second)\n" +
-                "3072.00 MiB transferred (1205.43 MiB/sec)\n" +
-                "    total time:                          1.2345s\n");
-            Assert.Contains("GPU operations failed at: 1234567 operations per second.", output);
-            Assert.Contains("GPU transfer failed at: 1205 MBps.", output);
-            Assert.Contains("GPU time failed at: 1.2s.", output);
+                "Total operations: 3145728 (123456.78 per second)\n" +
+                "3072.00 MiB transferred (987.65 MiB/sec)\n" +
+                "    total time:                          2.3456s\n");
+            Assert.Contains("GPU operations failed at: 123456 operations per second.", output);
+            Assert.Contains("GPU transfer failed at: 987 MBps.", output);
+            Assert.Contains("GPU time failed at: 2.3s.", output);
         }
     }
 }
