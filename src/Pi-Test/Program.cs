@@ -39,8 +39,8 @@ namespace Pi_Test
             GPU_Process.WaitForExit();
             
             string[] Operations_array = GPU_output.Split("(");
-            string GPU_Operations_string = Operations_array[1].ToString().Split(".")[0];
-            string GPU_Transferred_string = Operations_array[2].ToString().Split(".")[0];
+            string GPU_Operations_string = Operations_array[1].Split(".")[0];
+            string GPU_Transferred_string = Operations_array[2].Split(".")[0];
             string GPU_Time_string = GPU_output.Split("total time: ")[1].Substring(0, 3);
 
             if (int.Parse(GPU_Operations_string) < 1800000)
@@ -89,8 +89,8 @@ namespace Pi_Test
             CPU_Process.WaitForExit();
             string[] timeArray = CPU_output.Split("total time: ");
             string[] maxArray = CPU_output.Split("max: ");
-            string CPU_Time = timeArray[1].ToString().Substring(0, 6);
-            string CPU_MaxTime = maxArray[1].ToString().Substring(0, 5);
+            string CPU_Time = timeArray[1].Substring(0, 6);
+            string CPU_MaxTime = maxArray[1].Substring(0, 5);
 
             if (Double.Parse(CPU_Time) > 15)
             {
@@ -132,7 +132,7 @@ namespace Pi_Test
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             
-            string splitString = output.Split("Download: ")[1].ToString().Substring(0, 5);
+            string splitString = output.Split("Download: ")[1].Substring(0, 5);
             
             if (Double.Parse(splitString) < 50)
             {
@@ -143,7 +143,7 @@ namespace Pi_Test
                 Console.WriteLine("Download succeeded at: " + splitString + " mbps.");
             }
             
-            string uploadSplitString = output.Split("Upload: ")[1].ToString().Substring(0, 5);
+            string uploadSplitString = output.Split("Upload: ")[1].Substring(0, 5);
             
             if (Double.Parse(uploadSplitString) < 50)
             {
